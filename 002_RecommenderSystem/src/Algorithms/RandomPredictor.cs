@@ -1,0 +1,51 @@
+using RecommenderSystem.Infrastructure;
+using System;
+using System.Collections.Generic;
+
+
+namespace RecommenderSystem.Algorithms
+{
+	public class RandomPredictor : PredictionAlgorithm
+	{
+		public override double PredictRating(User u, Item i)
+		{
+			User userActual = u;
+			Item itemChosen = userActual.PickRandomItem();
+			return userActual.GetRating(itemChosen);
+		}
+
+		public override string Name
+		{
+			get
+			{
+				return "Random";
+			}
+		}
+
+		public override Dictionary<double,double> PredictAllRatings(User u, Item i)
+		{
+			Dictionary<double, double> result = new Dictionary<double, double>();
+
+			double js = 0;
+			int cCount = 0;
+			foreach (Item iCur in u.Items)
+			{
+				if (iCur == i)
+				    continue;
+
+				js = u.GetRating(iCur);
+
+				if (!result.ContainsKey(js))
+					result[js] = 0;
+
+				result[js] = result[js] + 1;
+
+				cCount++;
+			}
+
+			return result;
+		}
+
+	}
+
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace RecommenderSystem.Infrastructure
+{
+    public class LimitedPriorityQueue<K> : IEnumerable<K>
+    {
+        K[]                 m_aKeys;
+        double[]            m_aPriorities;
+
+        int                 m_cMaxElements;
+        int                 m_cElements;
+
+        double              m_dMinPriority;
+
+        public LimitedPriorityQueue(int cMaxElements)
+        {
+            m_cMaxElements      = cMaxElements;
+            m_aKeys             = new K[cMaxElements];
+            m_aPriorities       = new double[m_cMaxElements];
+            m_cElements         = 0;
+            m_dMinPriority      = double.PositiveInfinity;
+        }
+
+        public void add(K key, double dPriority)
+        {
+            if (m_cElements < m_cMaxElements)
+            {
+                if (m_dMinPriority > dPriority) m_dMinPriority = dPriority;
+                m_aPriorities[m_cElements] = dPriority;
+                m_aKeys[m_cElements] = key;
+                m_cElements++;
+                return;
+            }
+
+            if (m_dMinPriority < dPriority)
+            {
+                bool bFound = false;
+                m_dMinPriority = double.PositiveInfinity;
+
+                for (int i = 0; i < m_cElements; i++)
+                {
+                    if (!bFound && (m_aPriorities[i] < dPriority))
+                    {
+                        m_aPriorities[i] = dPriority;
+                        m_aKeys[i] = key;
+                        bFound = true;
+                    }
+                    if (m_dMinPriority > m_aPriorities[i]) m_dMinPriority = m_aPriorities[i];
+                }
+            }
+        }
+
+        public double this[K key]
+        {
+            get
+            {
+                for (int i = 0; i < m_cElements; i++)
+                {
+                    if (m_aKeys[i].Equals(key)) return m_aPriorities[i];
+                }
+                return 0.0;
+            }
+        }
+
+        public override string ToString()
+        {
+            string sRet = "";
+            foreach (K k in m_aKeys)
+                sRet += k + ",";
+
+            return sRet;
+        }
+
+
+        public IEnumerator<K> GetEnumerator()
+        {
+            for (int idx = 0; idx < m_cElements; idx++)
+            {
+                yield return m_aKeys[idx];
+            }
+        }
+
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            for (int idx = 0; idx < m_cElements; idx++)
+            {
+                yield return m_aKeys[idx];
+            }
+        }
+
+        public void Normalize()
+        {
+
+            double dMaxPriority = double.NegativeInfinity;
+            double dMinPriority = double.PositiveInfinity;
+            foreach (double d in m_aPriorities)
+            {
+                if (d < dMinPriority) dMinPriority = d;
+                if (d > dMaxPriority) dMaxPriority = d;
+            }
+            for (int i = 0; i < m_aPriorities.Length; i++)
+            {
+                m_aPriorities[i] += dMinPriority + 0.2;
+            }
+
+
+
+        }
+    }
+}
