@@ -7,9 +7,9 @@ namespace RecommenderSystem.EvaluationMetrics
     /// Scores a prediction as a hit when it equals the real rating after rounding to the nearest
     /// whole number.
     /// </summary>
-    public class HitCount : PredictionAccuracyEvaluation
+    public class HitCount : HitRatio
     {
-        public HitCount(StandardDataset ds, SignificanceTest stTest)
+        public HitCount(Dataset ds, SignificanceTest stTest)
             : base(ds, stTest)
         {
         }
@@ -25,7 +25,7 @@ namespace RecommenderSystem.EvaluationMetrics
             else return 0;
         }
 
-        protected override double computeStatistics(double dRealRating, double dPredictedRating)
+        protected override double ComputeStatistics(double dRealRating, double dPredictedRating)
         {
             // Math.Round uses banker's rounding, so 2.5 becomes 2 and 3.5 becomes 4. A real rating
             // of 2.5 can therefore never be hit.
@@ -33,7 +33,7 @@ namespace RecommenderSystem.EvaluationMetrics
             else return 0.0;
         }
 
-        protected override string getResults(int cTests)
+        protected override string GetResults(int cTests)
         {
             string sResults = "";
 

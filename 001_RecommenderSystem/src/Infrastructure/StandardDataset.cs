@@ -187,7 +187,14 @@ namespace RecommenderSystem.Infrastructure
             {
                 // Created lazily. This check is not thread-safe.
                 if (m_iiStatistics == null)
-                    m_iiStatistics = new ItemItemStatistics(this);
+                {
+                    // ItemItemStatistics reads a Dataset, so it is built from one that holds the same ratings.
+                    Dataset ds = new Dataset();
+                    foreach (StandardUser u in m_dUsers.Values)
+                        foreach (StandardItem i in u.Items)
+                            ds.AddUserItemRating(u.ID, i.ID, u.getRating(i));
+                    m_iiStatistics = new ItemItemStatistics(ds);
+                }
                 return m_iiStatistics;
             }
         }

@@ -639,6 +639,16 @@ namespace RecommenderSystem.Algorithms
                 // return the neighborhood
                 return m_dNeighborhood[u];
             }
+
+            public override double ComputeSimilarity(BinaryUser u1, BinaryUser u2)
+            {
+                throw new NotSupportedException();
+            }
+
+            public override Dictionary<BinaryUser, double> GetNeighborhood(BinaryUser u)
+            {
+                throw new NotSupportedException();
+            }
         }
     }
 }

@@ -99,5 +99,15 @@ namespace RecommenderSystem.Algorithms
             // return the neighborhood (from the cache now)
             return m_dNeighborhood[u];
         }
+
+        public override double ComputeSimilarity(BinaryUser u1, BinaryUser u2)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override Dictionary<BinaryUser, double> GetNeighborhood(BinaryUser u)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -3,7 +3,7 @@ namespace RecommenderSystem.Algorithms
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using RecommenderSystem.Infrastructure;
+    using global::RecommenderSystem.Infrastructure;
 
     /// <summary>
     /// Jaccard recommendation algorithm.

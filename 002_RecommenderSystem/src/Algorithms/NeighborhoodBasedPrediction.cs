@@ -113,6 +113,11 @@ namespace RecommenderSystem.Algorithms
         public override List<BinaryItem> recommend(string sUID, int cRecommendations)
         {
             BinaryUser u = m_dsDataset.GetUser(sUID);
+            return recommend(u, cRecommendations);
+        }
+
+        public override List<BinaryItem> recommend(BinaryUser u, int cRecommendations)
+        {
             double cSimilarity = 0;
             LimitedPriorityQueue<BinaryUser> qNeighbors = null;
             List<BinaryItem> lRecommendations = new List<BinaryItem>();

@@ -61,5 +61,15 @@ namespace RecommenderSystem.Algorithms
         {
             get { return "Pearson"; }
         }
+
+        public override double ComputeSimilarity(BinaryUser u1, BinaryUser u2)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override Dictionary<BinaryUser, double> GetNeighborhood(BinaryUser u)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -5,7 +5,7 @@ using RecommenderSystem.Infrastructure;
 
 namespace RecommenderSystem.Gimp
 {
-    public class GimpDataset : RecommenderSystem.Infrastructure.Dataset
+    public class GimpDataset : global::RecommenderSystem.Infrastructure.Dataset
     {
         public GimpDataset(string sFileName)
         {

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RecommenderSystem.Infrastructure;
-using RecommenderSystem.Models.ImplicitBasedModels;
 using System.IO;
-using RecommenderSystem.Managers;
 using System.Windows.Forms.DataVisualization.Charting;
-using RecommenderSystem.Utils;
 
 namespace RecommenderSystem.Parsers
 {
