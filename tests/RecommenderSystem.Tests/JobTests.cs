@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using RecommenderSystem.GUI;
+using RecommenderSystem.Parsers;
+using Xunit;
+
+namespace RecommenderSystem.Tests
+{
+    public class JobTests
+    {
+        static readonly string[] Methods = { "Popularity", "NNJaccard", "CP", "Jaccard", "AsymmetricCosine 0.5" };
+
+        [Fact]
+        public void WindowShowsARowPerLengthAndMethodForTheTypedFolder()
+        {
+            using (Main m = new Main())
+            {
+                m.Show();
+                m.Controls.Find("txtFolder", true)[0].Text = Splits.MakeFolder();
+                ((Button)m.Controls.Find("btnTest", true)[0]).PerformClick();
+
+                DataGridView dgv = (DataGridView)m.Controls.Find("dgvResults", true)[0];
+                List<string> lRows = dgv.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + " " + r.Cells[1].Value).ToList();
+                Assert.Equal(new[] { "1 CP", "1 Jaccard", "2 CP", "2 Jaccard", "3 CP", "3 Jaccard", "4 CP", "4 Jaccard", "5 CP", "5 Jaccard" }, lRows);
+                Assert.Equal(1.0, (double)dgv.Rows[0].Cells[3].Value);
+            }
+        }
+
+        [Fact]
+        public void TestRecommenderGivesCPAndJaccardAtLengthsOneToFiveOrNull()
+        {
+            var d = Program.TestRecommender(Splits.MakeFolder());
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, d.Keys.OrderBy(x => x));
+            foreach (var kvp in d)
+                Assert.Equal(new[] { "CP", "Jaccard" }, kvp.Value.Keys.OrderBy(x => x));
+
+            Assert.Null(Program.TestRecommender(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())));
+            Assert.Null(Program.TestRecommender(Splits.Write(new[] { Splits.Header }, new[] { Splits.Header, "11/1/2000 12:00:00 AM\tU0\tA0" })));
+        }
+
+        [Fact]
+        public void ComputePrecisionRecallEvaluatesEveryNamedMethodAndFindsTheHiddenItem()
+        {
+            string sFolder = Splits.MakeFolder();
+            TaFeng tTrain = new TaFeng(0);
+            tTrain.Load(sFolder + "/Train.txt");
+            TaFeng tTest = new TaFeng(0);
+            tTest.Load(sFolder + "/Test.txt");
+            RecommenderSystem r = new RecommenderSystem();
+            r.Train = tTrain;
+            r.Test = tTest;
+
+            var d = r.ComputePrecisionRecall(Methods.Concat(new[] { "Unknown" }).ToList(), new List<int> { 1, 5 });
+
+            Assert.Equal(new[] { "AsymmetricCosine", "CP", "Jaccard", "NNJaccard", "Popularity" }, d[5].Keys.OrderBy(x => x));
+            // Every test user holds only B of its group, which always comes with its A.
+            foreach (string sMethod in new[] { "AsymmetricCosine", "CP", "Jaccard", "NNJaccard" })
+                Assert.Equal(1.0, d[5][sMethod]["Recall"]);
+        }
+    }
+}
