@@ -58,5 +58,21 @@ namespace RecommenderSystem.Tests
             Assert.Equal(0.25, d[2]["N/A"]["Precision"]);
             Assert.Equal(0.25, d[2]["N/A"]["Recall"]);
         }
+
+        [Fact]
+        public void ProbAGivenBIsTheShareOfBsBuyersWhoAlsoBoughtA()
+        {
+            // 100 users: 15 buy A and B, 15 only B, 10 only A, 60 only C.
+            BinaryDataset ds = new BinaryDataset();
+            for (int u = 0; u < 100; u++)
+            {
+                if (u < 15 || u >= 30 && u < 40) ds.AddUserItemObservation("U" + u, "A");
+                if (u < 30) ds.AddUserItemObservation("U" + u, "B");
+                if (u >= 40) ds.AddUserItemObservation("U" + u, "C");
+            }
+
+            Assert.Equal(0.5, ds.ItemItemStatistics.ProbAGivenB("A", "B"));
+            Assert.Equal(0.6, ds.ItemItemStatistics.ProbAGivenB("B", "A"));
+        }
     }
 }

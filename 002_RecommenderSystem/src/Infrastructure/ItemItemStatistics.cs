@@ -170,8 +170,6 @@ namespace RecommenderSystem.Infrastructure
             if (cTogether > 0)
                 dProb = cTogether / (1.0 * m_dItemCounts[sGiven]);
 
-            dProb = (1.0 * m_dItemCounts[sGiven]) / m_cUsers;
-
 
             if (dProb > 1) Console.Write("*");
 
