@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using RecommenderSystem.GUI;
+using RecommenderSystem.Infrastructure;
 using RecommenderSystem.Parsers;
 using Xunit;
 
@@ -59,6 +60,33 @@ namespace RecommenderSystem.Tests
             // Every test user holds only B of its group, which always comes with its A.
             foreach (string sMethod in new[] { "AsymmetricCosine", "CP", "Jaccard", "NNJaccard" })
                 Assert.Equal(1.0, d[5][sMethod]["Recall"]);
+        }
+
+        [Fact]
+        public void TrainBinaryBaseModelTrainsAndPrintsItsRounds()
+        {
+            // 100 users of 20 items, each lacking only two, so many users get no training negatives.
+            BinaryDataset ds = new BinaryDataset();
+            for (int u = 0; u < 100; u++)
+                for (int i = 0; i < 20; i++)
+                    if (i != u % 20 && i != (u + 7) % 20)
+                        ds.AddUserItemObservation("U" + u, "I" + i);
+            RecommenderSystem r = new RecommenderSystem();
+            r.Train = ds;
+
+            StringWriter sw = new StringWriter();
+            TextWriter twOut = Console.Out;
+            Console.SetOut(sw);
+            try
+            {
+                r.TrainBinaryBaseModel(5);
+            }
+            finally
+            {
+                Console.SetOut(twOut);
+            }
+
+            Assert.Contains("Finished round 0 trainRmse: ", sw.ToString());
         }
     }
 }

@@ -376,8 +376,8 @@ namespace RecommenderSystem.Algorithms
 
                         // Each positive is paired with one negative drawn at random from this
                         // user's train negatives, so positives and negatives get equal numbers of
-                        // updates. If the user has no train negatives, this draws from an empty
-                        // set.
+                        // updates. A user without train negatives trains on its positives alone.
+                        if (dTrain[user][1].Count == 0) continue;
                         int neg_index = RandomGenerator.nextInt(dTrain[user][1].Count);
                         string n = dTrain[user][1].ElementAt(neg_index);
                         cCovered++;
