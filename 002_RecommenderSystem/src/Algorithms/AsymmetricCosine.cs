@@ -17,8 +17,6 @@ namespace RecommenderSystem.Algorithms
         private Dictionary<string, Dictionary<string, double>> m_dItemItemCosine;
         private BinaryDataset m_dsDataset;
 
-        private ItemItemStatistics m_iiStatistics;
-
         #endregion fields
 
         public override string Name
@@ -28,33 +26,32 @@ namespace RecommenderSystem.Algorithms
 
         public AsymmetricCosine(BinaryDataset ds, double dAlpha)
         {
-            m_iiStatistics = ds.ItemItemStatistics;
             m_cCachedItems = 20;
 
             m_dItemItemCosine = new Dictionary<string, Dictionary<string, double>>();
 
             m_dsDataset = ds;
 
-            computeCosines(dAlpha);
+            computeCosines(ds.ItemItemStatistics, dAlpha);
         }
 
-        private void computeCosines(double dAlpha)
+        private void computeCosines(ItemItemStatistics iiStatistics, double dAlpha)
         {
             // For every item i and every highly supported co-item j, the row of i holds cos(i, j)
             // and the row of j holds cos(j, i)
             Dictionary<string, Dictionary<string, double>> dCosines = new Dictionary<string, Dictionary<string, double>>();
             Console.WriteLine("Computing asymmetric cosines");
-            foreach (string sItem in m_iiStatistics.Items)
+            foreach (string sItem in iiStatistics.Items)
             {
                 if (!dCosines.ContainsKey(sItem)) dCosines[sItem] = new Dictionary<string, double>();
 
-                foreach (KeyValuePair<string, int> kvp in m_iiStatistics.CoCounts(sItem))
+                foreach (KeyValuePair<string, int> kvp in iiStatistics.CoCounts(sItem))
                 {
                     if (kvp.Value > 10)
                     {
                         if (!dCosines.ContainsKey(kvp.Key)) dCosines[kvp.Key] = new Dictionary<string, double>();
-                        dCosines[sItem][kvp.Key] = m_iiStatistics.AsymetricCosine(sItem, kvp.Key, dAlpha);
-                        dCosines[kvp.Key][sItem] = m_iiStatistics.AsymetricCosine(kvp.Key, sItem, dAlpha);
+                        dCosines[sItem][kvp.Key] = iiStatistics.AsymetricCosine(sItem, kvp.Key, dAlpha);
+                        dCosines[kvp.Key][sItem] = iiStatistics.AsymetricCosine(kvp.Key, sItem, dAlpha);
                     }
                 }
             }
