@@ -48,10 +48,10 @@ namespace RecommenderSystem.Algorithms
 				foreach (KeyValuePair<string, int> pair in m_iiStatistics.CoCounts(itemA))
 				{
 					if (pair.Value > 10) {
-						cps[itemA][pair.Key] = m_iiStatistics.ProbAGivenB(itemA, pair.Key);
+						cps[itemA][pair.Key] = m_iiStatistics.ProbAGivenB(pair.Key, itemA);
 						if (!cps.ContainsKey(pair.Key))
 							cps[pair.Key] = new Dictionary<string, double>();
-						double t = m_iiStatistics.ProbAGivenB(pair.Key, itemA);
+						double t = m_iiStatistics.ProbAGivenB(itemA, pair.Key);
 						cps[pair.Key][itemA] = t;
 					}
 				}

@@ -181,6 +181,10 @@ namespace RecommenderSystem.Algorithms
                 }
             }
 
+            // remove all items that the user already has
+            foreach (BinaryItem i in u.Items)
+                best_all.Remove(i.ID);
+
             List<BinaryItem> iLifts = new List<BinaryItem>();
 
             foreach (var kv in best_all.OrderByDescending(x => x.Value))
@@ -214,6 +218,10 @@ namespace RecommenderSystem.Algorithms
                     }
                 }
             }
+
+            // remove all items that the user already has
+            foreach (BinaryItem i in u.Items)
+                best_all.Remove(i.ID);
 
             List<BinaryItem> iLifts = new List<BinaryItem>();
 

@@ -62,11 +62,11 @@ namespace RecommenderSystem.Algorithms
                     {
                         if (kvp.Value > 10)
                         {
-                            symCP[sItem][kvp.Key] = m_iiStatistics.ProbAGivenB(sItem, kvp.Key);
+                            symCP[sItem][kvp.Key] = m_iiStatistics.ProbAGivenB(kvp.Key, sItem);
 
                             if (!symCP.ContainsKey(kvp.Key)) symCP[kvp.Key] = new Dictionary<string, double>();
                             {
-                                double cp = m_iiStatistics.ProbAGivenB(kvp.Key, sItem);
+                                double cp = m_iiStatistics.ProbAGivenB(sItem, kvp.Key);
                                 symCP[kvp.Key][sItem] = cp;
                             }
                         }

@@ -127,6 +127,10 @@ namespace RecommenderSystem.Algorithms
                 }
             }
 
+            // Leaving out the items that the user already has.
+            foreach (BinaryItem item in u.Items)
+                dItemScore.Remove(item.ID);
+
             // Making the recommendation list.
             List<BinaryItem> lRecommendation = new List<BinaryItem>();
 

@@ -166,6 +166,9 @@ namespace RecommenderSystem.Algorithms
                     }
                 }
             }
+            // remove all items that the user already has
+            foreach (var itemOwned in u.Items)
+                dItemLift.Remove(itemOwned.ID);
             List<BinaryItem> lRecommendations = new List<BinaryItem>();
             foreach (var kp in dItemLift.OrderByDescending(x => x.Value))
             {
@@ -194,6 +197,9 @@ namespace RecommenderSystem.Algorithms
                     }
                 }
             }
+            // remove all items that the user already has
+            foreach (var itemOwned in u.Items)
+                dItemLift.Remove(itemOwned.ID);
             List<BinaryItem> lRecommendations = new List<BinaryItem>();
             foreach (var kp in dItemLift.OrderByDescending(x => x.Value))
             {

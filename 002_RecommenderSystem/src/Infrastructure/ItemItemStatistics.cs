@@ -179,7 +179,7 @@ namespace RecommenderSystem.Infrastructure
         public double Jaccard(string sItem1, string sItem2)
         {
             double dCoCount = GetCoCount(sItem1, sItem2);
-            return dCoCount / (m_dItemCounts[sItem1] + m_dItemCounts[sItem2]);
+            return dCoCount / (m_dItemCounts[sItem1] + m_dItemCounts[sItem2] - dCoCount);
         }
 
         public double AsymetricCosine(string sItem1, string sItem2, double dAlpha)
