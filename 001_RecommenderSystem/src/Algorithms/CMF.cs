@@ -353,7 +353,7 @@ namespace RecommenderSystem.Algorithms
                     double[] vdtraits = UserTraits[v.ID];
                     dist = 0;
                     for (int s = 0; s < udtraits.Length; s++) dist += (udtraits[s] - vdtraits[s]) * (udtraits[s] - vdtraits[s]);
-                    dist = Math.Sqrt(dist);
+                    dist = 1 / (1 + Math.Sqrt(dist)); // closer users weigh more
 
                     trusty = v.GetRating(i);
                     if (!result.ContainsKey(trusty))
@@ -479,7 +479,7 @@ namespace RecommenderSystem.Algorithms
 
                     m_dNeighborhood[u] = new Dictionary<User, double>();
 
-                    foreach (var pair in from x in temp orderby x.Key descending select x)
+                    foreach (var pair in from x in temp orderby x.Value descending select x)
                         m_dNeighborhood[u][pair.Key] = pair.Value;
                 }
 
@@ -489,7 +489,7 @@ namespace RecommenderSystem.Algorithms
             // ##### Class Fields #####
             Dictionary<string, double[]> m_dUserTraits;
             double m_dMaxDistance;
-            static Dictionary<User, Dictionary<User, double>> m_dNeighborhood = new Dictionary<User, Dictionary<User, double>>();
+            Dictionary<User, Dictionary<User, double>> m_dNeighborhood = new Dictionary<User, Dictionary<User, double>>();
         }
 
         #endregion

@@ -76,7 +76,7 @@ namespace RecommenderSystem.Algorithms
 
                 m_dNeighborhood[u] = new Dictionary<User, double>();
 
-                foreach (var pair in from x in temp orderby x.Key descending select x)
+                foreach (var pair in from x in temp orderby x.Value descending select x)
                     m_dNeighborhood[u][pair.Key] = pair.Value;
             }
 

@@ -66,7 +66,7 @@ namespace RecommenderSystem.Algorithms
                 }
 
                 m_dNeighborhood[u] = new Dictionary<User, double>();
-                foreach (var kv in tempList.OrderByDescending(x => x.Key))
+                foreach (var kv in tempList.OrderByDescending(x => x.Value))
                 {
                     m_dNeighborhood[u][kv.Key] = kv.Value;
                 }

@@ -498,7 +498,7 @@ namespace RecommenderSystem.Algorithms
                     dist = 0;
                     for (int k = 0; k < traitsU.Length; k++)
                         dist += (traitsU[k] - traitsO[k]) * (traitsU[k] - traitsO[k]);
-                    dist = Math.Sqrt(dist);
+                    dist = 1 / (1 + Math.Sqrt(dist)); // closer users weigh more
                     otherRat = other.GetRating(i);
 
                     if (!result.ContainsKey(otherRat)) result[otherRat] = 0;
@@ -518,7 +518,7 @@ namespace RecommenderSystem.Algorithms
 
         private class SVDSimilarity : SimilarityMetric
         {
-            private static Dictionary<User, Dictionary<User, double>> m_dNeighborhood = new Dictionary<User, Dictionary<User, double>>();
+            private Dictionary<User, Dictionary<User, double>> m_dNeighborhood = new Dictionary<User, Dictionary<User, double>>();
             private Dictionary<string, double[]> m_dUserTraits;
             private double m_dMaxDistance;
 
@@ -627,7 +627,7 @@ namespace RecommenderSystem.Algorithms
                     }
 
                     m_dNeighborhood[u] = new Dictionary<User, double>();
-                    foreach (KeyValuePair<User, double> kvp in similarities.OrderByDescending(x => x.Key))
+                    foreach (KeyValuePair<User, double> kvp in similarities.OrderByDescending(x => x.Value))
                     {
                         m_dNeighborhood[u][kvp.Key] = kvp.Value;
                     }

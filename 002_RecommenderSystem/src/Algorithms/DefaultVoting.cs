@@ -89,7 +89,7 @@ namespace RecommenderSystem.Algorithms
                 // now cache the result
                 // sort the result in decreasing order with respect to the user ID
                 m_dNeighborhood[u] = new Dictionary<User, double>();	// init the dictionary in the cache...
-                foreach (KeyValuePair<User, double> kvp in similarities.OrderByDescending(x => x.Key))
+                foreach (KeyValuePair<User, double> kvp in similarities.OrderByDescending(x => x.Value))
                 {
                     // ..and copy over all associations
                     m_dNeighborhood[u][kvp.Key] = kvp.Value;

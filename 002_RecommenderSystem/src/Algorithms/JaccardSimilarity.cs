@@ -152,7 +152,7 @@ namespace RecommenderSystem.Algorithms
         /// <summary>
         /// Dictionary for each user with their nearest neighbors.
         /// </summary>
-        private static Dictionary<string, Dictionary<BinaryUser, double>> m_dNeighborhood =
+        private Dictionary<string, Dictionary<BinaryUser, double>> m_dNeighborhood =
             new Dictionary<string, Dictionary<BinaryUser, double>>();
 
         /// <summary>

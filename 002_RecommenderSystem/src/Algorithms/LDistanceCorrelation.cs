@@ -20,7 +20,7 @@ namespace RecommenderSystem.Algorithms
         /// 
         /// Cache each user with his most similar users.
         /// </summary>
-        private static Dictionary<User, Dictionary<User, double>> m_dNeighborhood =
+        private Dictionary<User, Dictionary<User, double>> m_dNeighborhood =
             new Dictionary<User, Dictionary<User, double>>();
 
         /// <summary>
@@ -74,14 +74,14 @@ namespace RecommenderSystem.Algorithms
                 ratingU2 = u2.GetRating(item);
                 if (ratingU2 > 0)
                 {
-                    score += Math.Pow(ratingU1 - u1.GetMeanRating() - (ratingU2 - u2.GetMeanRating()), L);
+                    score += Math.Pow(Math.Abs(ratingU1 - u1.GetMeanRating() - (ratingU2 - u2.GetMeanRating())), L);
                     cCoRowedItems++;
                 }
             }
 
-            // Returning the similarity value.
-            if (cCoRowedItems >= 5 && score != 0)
-                return Math.Pow(score, 1.0 / L);
+            // Returning the similarity value: 1 for equal users, nearer 0 the farther apart they are.
+            if (cCoRowedItems >= 5)
+                return 1.0 / (1.0 + Math.Pow(score, 1.0 / L));
             return 0;
         }
 
@@ -115,7 +115,7 @@ namespace RecommenderSystem.Algorithms
                 // Caching.
                 m_dNeighborhood[u] = new Dictionary<User, double>();
                 foreach (KeyValuePair<User, double> kvp in
-                    dSimilarities.OrderByDescending(x => x.Key))
+                    dSimilarities.OrderByDescending(x => x.Value))
                 {
                     m_dNeighborhood[u][kvp.Key] = kvp.Value;
                 }

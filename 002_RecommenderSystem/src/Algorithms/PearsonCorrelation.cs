@@ -50,7 +50,7 @@ namespace RecommenderSystem.Algorithms
                     }
                 }
                 m_dNeighborhood[u] = new Dictionary<User, double>();
-                foreach(var kp in tempList.OrderByDescending(x=>x.Key))
+                foreach(var kp in tempList.OrderByDescending(x=>x.Value))
                     m_dNeighborhood[u][kp.Key] = kp.Value;
             }
 
