@@ -69,7 +69,7 @@ namespace RecommenderSystem.Algorithms
                 r = u.Items.Count();
                 mue = mue + ((double)r / (double)nUsers);
             }
-            mue = mue / nUsers;
+            mue = mue / nItems;
 
             // Initialize.
             UserBiases = new Dictionary<string, double>();
@@ -219,7 +219,7 @@ namespace RecommenderSystem.Algorithms
             // as a stop signal.
             double dRmse = Math.Sqrt(sse / cEvaluations);
 
-            Console.WriteLine(dRmse + ", " + (per_user_rmse_sum / uCounter));
+            if (_verbose) Console.WriteLine(dRmse + ", " + (per_user_rmse_sum / uCounter));
 
             return dRmse;
         }
@@ -259,7 +259,7 @@ namespace RecommenderSystem.Algorithms
 
             double dRmse = Math.Sqrt(sse / cEvaluations);
 
-            Console.WriteLine(dRmse + ", " + (per_user_rmse_sum / uCounter));
+            if (_verbose) Console.WriteLine(dRmse + ", " + (per_user_rmse_sum / uCounter));
 
             return dRmse;
         }

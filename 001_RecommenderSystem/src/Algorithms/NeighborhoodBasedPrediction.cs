@@ -92,9 +92,11 @@ namespace RecommenderSystem.Algorithms
                     
                 }
 
+            // with no similar rater at all, every share stays 0
             List<double> keys = new List<double>(k.Keys);
-            foreach (double kkey in keys)
-                k[kkey] /= dNormalization;
+            if (dNormalization != 0)
+                foreach (double kkey in keys)
+                    k[kkey] /= dNormalization;
 
             return k;
         }

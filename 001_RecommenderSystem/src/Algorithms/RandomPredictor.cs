@@ -48,6 +48,9 @@ namespace RecommenderSystem.Algorithms
                 }
             }
 
+            foreach (double dKey in new List<double>(kv.Keys))
+                kv[dKey] /= cCount;
+
             return kv;
         }
     }

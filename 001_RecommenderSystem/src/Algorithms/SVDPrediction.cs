@@ -535,7 +535,7 @@ namespace RecommenderSystem.Algorithms
                         dSquaredError += e * e;
                         countRatings++;
 
-                        m_dUserBias[u] = dUserBias + m_dLearningRate * (e - m_dRegularizationParameter * dUserBias);
+                        m_dUserBias[u] = dUserBias = dUserBias + m_dLearningRate * (e - m_dRegularizationParameter * dUserBias);
 
                         m_dItemBias[i] = dItemBias + m_dLearningRate * (e - m_dRegularizationParameter * dItemBias);
 
@@ -583,7 +583,7 @@ namespace RecommenderSystem.Algorithms
                         dRMSE += e * e;
                         countRatings++;
 
-                        m_dUserBias[u] = dUserBias + m_dLearningRate * (e - m_dRegularizationParameter * dUserBias);
+                        m_dUserBias[u] = dUserBias = dUserBias + m_dLearningRate * (e - m_dRegularizationParameter * dUserBias);
 
                         m_dItemBias[i] = dItemBias + m_dLearningRate * (e - m_dRegularizationParameter * dItemBias);
 
@@ -638,7 +638,7 @@ namespace RecommenderSystem.Algorithms
                         dRating = f.Value;
                         dError = dRating - dPrediction;
 
-                        m_dUserBias[u] = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
+                        m_dUserBias[u] = dUserBias = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
                         m_dItemBias[i] = dItemBias + m_dLearningRate * (dError - m_dRegularizationParameter * dItemBias);
 
                         m_dUserLatent[u] = ComputeRevisedVector(adUserLatent, adItemLatent, dError);
@@ -758,7 +758,7 @@ namespace RecommenderSystem.Algorithms
                 for (int iFactor = 0; iFactor < adUserLatent.Length; iFactor++)
                     dCurrentDistance += (adUserLatent[iFactor] - adOtherLatent[iFactor]) * (adUserLatent[iFactor] - adOtherLatent[iFactor]);
 
-                dCurrentDistance = Math.Sqrt(dCurrentDistance);
+                dCurrentDistance = 1.0 / (1.0 + Math.Sqrt(dCurrentDistance)); // closer users weigh more
                 dRating = v.GetRating(i);
 
                 if (!dDistribution.ContainsKey(dRating))

@@ -60,7 +60,7 @@ namespace RecommenderSystem.Algorithms
                 cObservations = bu.Items.Count();
                 mue += cObservations * 1.0 / nUsers;
             }
-            mue /= nUsers;
+            mue /= nItems;
 
             UserBiases = new Dictionary<string, double>();
             UserTraits = new Dictionary<string, double[]>();
@@ -187,7 +187,7 @@ namespace RecommenderSystem.Algorithms
             // If no user has any pair, cCovered is 0 and the result is NaN, which triggers the NaN
             // stop in training.
             double rmse = Math.Sqrt(sse / cCovered);
-            Console.WriteLine(rmse + ", " + (averageUserRmse / cUserRmse));
+            if (_verbose) Console.WriteLine(rmse + ", " + (averageUserRmse / cUserRmse));
             return rmse;
         }
 
@@ -220,7 +220,7 @@ namespace RecommenderSystem.Algorithms
             }
 
             double rmse = Math.Sqrt(sse / cCovered);
-            Console.WriteLine(rmse + ", " + (averageUserRmse / cUserRmse));
+            if (_verbose) Console.WriteLine(rmse + ", " + (averageUserRmse / cUserRmse));
             return rmse;
         }
         

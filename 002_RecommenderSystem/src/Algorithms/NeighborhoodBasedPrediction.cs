@@ -79,9 +79,11 @@ namespace RecommenderSystem.Algorithms
                 cSumRating += cSimilarity;                
             }
 
+            // with no similar rater at all, every share stays 0
             List<double> setKeys = new List<double>(dPrediction.Keys);
-            foreach (var value in setKeys)
-                dPrediction[value] /= cSumRating;
+            if (cSumRating != 0)
+                foreach (var value in setKeys)
+                    dPrediction[value] /= cSumRating;
 
             return dPrediction;
         }

@@ -83,5 +83,15 @@ namespace RecommenderSystem.Algorithms
 
             return lRecommend;
         }
+
+        public override List<BinaryItem> recommend(BinaryUser u, int cRecommendations)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override List<BinaryItem> recommend(string sUID, int cRecommendations)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

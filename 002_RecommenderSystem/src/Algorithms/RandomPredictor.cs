@@ -1,6 +1,7 @@
 using RecommenderSystem.Infrastructure;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 
 namespace RecommenderSystem.Algorithms
@@ -11,6 +12,7 @@ namespace RecommenderSystem.Algorithms
 		{
 			User userActual = u;
 			Item itemChosen = userActual.PickRandomItem();
+			while (itemChosen == i && userActual.Items.Count() > 1) itemChosen = userActual.PickRandomItem();
 			return userActual.GetRating(itemChosen);
 		}
 
@@ -42,6 +44,9 @@ namespace RecommenderSystem.Algorithms
 
 				cCount++;
 			}
+
+			foreach (double dKey in new List<double>(result.Keys))
+				result[dKey] /= cCount;
 
 			return result;
 		}

@@ -463,7 +463,7 @@ namespace RecommenderSystem.Algorithms
                         cCount++;
                          
                         // train parameters
-                        m_dUserBias[u] = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
+                        m_dUserBias[u] = dUserBias = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
                         m_dItemBias[i] = dItemBias + m_dLearningRate * (dError - m_dRegularizationParameter * dItemBias);
                     }
                     cUsers++;
@@ -505,7 +505,7 @@ namespace RecommenderSystem.Algorithms
                         cCount++;
 
                         // train parameters
-                        m_dUserBias[u] = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
+                        m_dUserBias[u] = dUserBias = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
                         m_dItemBias[i] = dItemBias + m_dLearningRate * (dError - m_dRegularizationParameter * dItemBias);
                     }
                     cUsers++;
@@ -551,7 +551,7 @@ namespace RecommenderSystem.Algorithms
                         dError = dTrue - dPrediction;
 
                         // train parameters… update the latent factor
-                        m_dUserBias[u] = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
+                        m_dUserBias[u] = dUserBias = dUserBias + m_dLearningRate * (dError - m_dRegularizationParameter * dUserBias);
                         m_dItemBias[i] = dItemBias + m_dLearningRate * (dError - m_dRegularizationParameter * dItemBias);
                         m_dUserLatent[u] = ComputeRevisedVector(adUserLatentVector, adItemLatentVector, dError);
                         m_dItemLatent[i] = ComputeRevisedVector(adItemLatentVector, adUserLatentVector, dError);
@@ -646,7 +646,7 @@ namespace RecommenderSystem.Algorithms
                 for(int iDimension = 0; iDimension < adUserLatentVector.Length; iDimension++) {
                     dWeight += ((adUserLatentVector[iDimension] - adUserNeighbour[iDimension]) * (adUserLatentVector[iDimension] - adUserNeighbour[iDimension]));
                 }
-                dWeight = Math.Sqrt(dWeight);
+                dWeight = 1.0 / (1.0 + Math.Sqrt(dWeight)); // closer users weigh more
 
                 dRating = u2.GetRating(i);
                 if (!dRatingWeights.ContainsKey(dRating))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace RecommenderSystem.Infrastructure
 {
@@ -37,11 +38,12 @@ namespace RecommenderSystem.Infrastructure
             if (m_dMinPriority < dPriority)
             {
                 bool bFound = false;
+                double dEvicted = m_dMinPriority;
                 m_dMinPriority = double.PositiveInfinity;
 
                 for (int i = 0; i < m_cElements; i++)
                 {
-                    if (!bFound && (m_aPriorities[i] < dPriority))
+                    if (!bFound && (m_aPriorities[i] == dEvicted))
                     {
                         m_aPriorities[i] = dPriority;
                         m_aKeys[i] = key;
@@ -96,14 +98,15 @@ namespace RecommenderSystem.Infrastructure
 
             double dMaxPriority = double.NegativeInfinity;
             double dMinPriority = double.PositiveInfinity;
-            foreach (double d in m_aPriorities)
+            foreach (double d in m_aPriorities.Take(m_cElements))
             {
                 if (d < dMinPriority) dMinPriority = d;
                 if (d > dMaxPriority) dMaxPriority = d;
             }
-            for (int i = 0; i < m_aPriorities.Length; i++)
+            // shift the entries so that the smallest priority becomes 0.2
+            for (int i = 0; i < m_cElements; i++)
             {
-                m_aPriorities[i] += dMinPriority + 0.2;
+                m_aPriorities[i] += 0.2 - dMinPriority;
             }
 
 
