@@ -98,8 +98,7 @@ namespace RecommenderSystem
             tf.RandomSplit(@"G:\Data\TaFeng\RandomAbove50", 0.9, 50);
             tf.RandomSplit(@"G:\Data\TaFeng\RandomAbove20", 0.9, 20);
             tf.RandomSplit(@"G:\Data\TaFeng\RandomAbove10", 0.9, 10);
-            // The folder name says 5 to 20, but the arguments passed here are 20 and 50.
-            tf.RandomSplit(@"G:\Data\TaFeng\RandomBetween5And20", 0.9, 20, 50);
+            tf.RandomSplit(@"G:\Data\TaFeng\RandomBetween5And20", 0.9, 5, 20);
             tf.AllButSplit(@"G:\Data\TaFeng\AllBut5", 0.9, 5);
             tf.AllButSplit(@"G:\Data\TaFeng\AllBut1", 0.9, 1);
             tf.GivenSplit(@"G:\Data\TaFeng\Given10", 0.9, 10);

@@ -100,7 +100,7 @@ namespace RecommenderSystem
             t.RandomSplit(@"G:\Data\TaFeng\RandomAbove50", 0.9, 50);
             t.RandomSplit(@"G:\Data\TaFeng\RandomAbove20", 0.9, 20);
             t.RandomSplit(@"G:\Data\TaFeng\RandomAbove10", 0.9, 10);
-            t.RandomSplit(@"G:\Data\TaFeng\RandomBetween5And20", 0.9, 20, 50);
+            t.RandomSplit(@"G:\Data\TaFeng\RandomBetween5And20", 0.9, 5, 20);
             t.AllButSplit(@"G:\Data\TaFeng\AllBut5", 0.9, 5);
             t.AllButSplit(@"G:\Data\TaFeng\AllBut1", 0.9, 1);
             t.GivenSplit(@"G:\Data\TaFeng\Given10", 0.9, 10);

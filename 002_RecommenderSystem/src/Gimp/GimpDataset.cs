@@ -17,7 +17,7 @@ namespace RecommenderSystem.Gimp
         {
             Console.WriteLine("Started loading"); 
 
-            StreamReader sr = new StreamReader(sFileName); 
+            using StreamReader sr = new StreamReader(sFileName); 
             String sLine = "";
             string[] sFields = null;
             int i = 0;

@@ -16,9 +16,7 @@ namespace RecommenderSystem.MovieLens
             int cLoaded = 0;
             try
             {
-                StreamReader _sr;
-
-                _sr = new StreamReader(sFileName);
+                using StreamReader _sr = new StreamReader(sFileName);
                 Console.WriteLine("Started loading dataset from file " + sFileName);
 
                 while (!_sr.EndOfStream)

@@ -24,7 +24,7 @@ namespace RecommenderSystem.MovieLens
                 for (int f = 0; f < fileInfoList.Length; ++f)
                 {
                     FileInfo fileInfo = fileInfoList[f];
-                    StreamReader sr = new StreamReader(fileInfo.FullName);
+                    using StreamReader sr = new StreamReader(fileInfo.FullName);
 
                     sLine = sr.ReadLine();
                     string sItemID = sLine.Replace(":", "").Trim();

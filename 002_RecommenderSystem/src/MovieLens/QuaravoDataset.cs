@@ -42,6 +42,8 @@ namespace RecommenderSystem.MovieLens
                             }
                             cLastCount++;
                         }
+                        else
+                            dTrainSet.AddUserItemRating(_u.ID, _i.ID, _u.GetRating(_i));
                     }
                 }
                 else
@@ -70,9 +72,7 @@ namespace RecommenderSystem.MovieLens
             int cLoaded = 0;
             try
             {
-                StreamReader _sr;
-
-                _sr = new StreamReader(sFileName);
+                using StreamReader _sr = new StreamReader(sFileName);
                 Console.WriteLine("Started loading dataset from file " + sFileName);
                 string[] sColumns = _sr.ReadLine().Split(new char[] { '\t', ';', '"' }, StringSplitOptions.RemoveEmptyEntries);
                 Dictionary<double, int> NumberOfWant = new Dictionary<double, int>();

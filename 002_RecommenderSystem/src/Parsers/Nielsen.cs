@@ -50,7 +50,7 @@ namespace RecommenderSystem.Parsers
       int iTotalTest = 0;
       int iUnderTest = 0;
       Console.WriteLine("Reading train"); 
-      StreamReader srTrainFile = new StreamReader(sTrainFile);
+      using StreamReader srTrainFile = new StreamReader(sTrainFile);
       int rowCount = 0;
       double MIN_MIN = 5;
       while (!srTrainFile.EndOfStream)
@@ -120,7 +120,7 @@ namespace RecommenderSystem.Parsers
       Console.WriteLine("\n Train item count " + m_vItems.Count);
       Console.WriteLine("Reading test");
       rowCount = 0;
-      StreamReader srTestFile = new StreamReader(sTestFile);
+      using StreamReader srTestFile = new StreamReader(sTestFile);
       while (!srTestFile.EndOfStream)
       {
         string sLine = srTestFile.ReadLine();
@@ -184,7 +184,7 @@ namespace RecommenderSystem.Parsers
       for (int i = 0; i < m_lProgramDates.Count; i++)
         vMultiHistogram[m_lProgramDates[i].Count]++;
       Console.WriteLine("Reading programs");
-      StreamReader srTestPrograms = new StreamReader(sTestProgramFile);
+      using StreamReader srTestPrograms = new StreamReader(sTestProgramFile);
       while (!srTestPrograms.EndOfStream)
       {
         string sLine = srTestPrograms.ReadLine();
@@ -201,7 +201,7 @@ namespace RecommenderSystem.Parsers
 
     public void ConvertData(string sFileName)
     {
-      StreamReader s = new StreamReader(sFileName);
+      using StreamReader s = new StreamReader(sFileName);
       string sLine = s.ReadLine();
       Dictionary<String, Dictionary<DateTime, Dictionary<int, Dictionary<int, int>>>> dHouseholdTOC = new Dictionary<string, Dictionary<DateTime, Dictionary<int, Dictionary<int, int>>>>();
       Dictionary<String, Dictionary<DateTime, int>> dHouseholdMax = new Dictionary<string, Dictionary<DateTime, int>>();
@@ -251,9 +251,9 @@ namespace RecommenderSystem.Parsers
       }
       Console.WriteLine("\n Done reading, writing nicer format");
       int iCnt = 0;
-      StreamWriter swRatings = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTrain.txt");
-      StreamWriter swRatingsTest = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTest.txt");
-      StreamWriter swTestPrograms = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTestPrograms.txt");
+      using StreamWriter swRatings = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTrain.txt");
+      using StreamWriter swRatingsTest = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTest.txt");
+      using StreamWriter swTestPrograms = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTestPrograms.txt");
       foreach (var sMarket in dHouseholdTOC.Keys)
       {
         foreach (var dtDate in dHouseholdTOC[sMarket].Keys)
@@ -270,7 +270,7 @@ namespace RecommenderSystem.Parsers
               swTemp = swRatingsTest;
             swTemp.Write(sMarket + "\t" + sMrktUsers + "\t" + dtDate.Date + "\t" + iUser);
             foreach (var iProgramId in dHouseholdTOC[sMarket][dtDate][iUser].Keys)
-              swTemp.Write("\t" + iProgramId + "," + Math.Round((dHouseholdTOC[sMarket][dtDate][iUser][iProgramId] / dMax), 2));
+              swTemp.Write("\t" + iProgramId + "," + Math.Round((dMax == 0 ? 0 : dHouseholdTOC[sMarket][dtDate][iUser][iProgramId] / dMax), 2));
             swTemp.WriteLine();
             iCnt++;
             if (iCnt % 1000 == 0)
@@ -295,7 +295,7 @@ namespace RecommenderSystem.Parsers
 
     public void ConvertDataII(string sFileName)
     {
-      StreamReader s = new StreamReader(sFileName);
+      using StreamReader s = new StreamReader(sFileName);
       string sLine = s.ReadLine();
       Dictionary<String, Dictionary<DateTime, Dictionary<int, HashSet<int>>>> dHouseholdTOC = new Dictionary<string, Dictionary<DateTime, Dictionary<int, HashSet<int>>>>();
       long lCnt = 0;
@@ -324,9 +324,9 @@ namespace RecommenderSystem.Parsers
       }
       Console.WriteLine("\n Done reading, writing nicer format");
       int iCnt = 0;
-      StreamWriter swRatings = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTrain.txt");
-      StreamWriter swRatingsTest = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTest.txt");
-      StreamWriter swTestPrograms = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTestPrograms.txt");
+      using StreamWriter swRatings = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTrain.txt");
+      using StreamWriter swRatingsTest = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTest.txt");
+      using StreamWriter swTestPrograms = new StreamWriter("G:\\Data\\Nielsen\\Nielsen\\Sample\\ProgramLevel\\ProgramWatchingTestPrograms.txt");
       foreach (var sMarket in dHouseholdTOC.Keys)
       {
         foreach (var dtDate in dHouseholdTOC[sMarket].Keys)
@@ -384,9 +384,9 @@ namespace RecommenderSystem.Parsers
           double dMatch = 0;
           for(int i = 1; i < 10; i++)
           {
-            if (i < lShows.Count)
+            if (i <= lShows.Count)
             {
-              if (hTest.Contains(lShows[i]))
+              if (hTest.Contains(lShows[i - 1]))
                 dMatch++;
               dPrecision[i] += dMatch / i;
               dRecall[i] += dMatch / hTest.Count;
@@ -405,6 +405,8 @@ namespace RecommenderSystem.Parsers
         sPrecision += "\t" + dPrecision[i] / iTotal;
         sRecall += "\t" + dRecall[i] / iTotal;
       }
+      Console.WriteLine("Precision" + sPrecision);
+      Console.WriteLine("Recall" + sRecall);
     }
 
 
@@ -433,7 +435,7 @@ namespace RecommenderSystem.Parsers
           double dMatch = 0;
           for (int i = 1; i < 10; i++)
           {
-            if (hTest.Contains(lShows[i]))
+            if (i <= lShows.Count && hTest.Contains(lShows[i - 1]))
               dMatch++;
             dPrecision[i] += dMatch / i;
             dRecall[i] += dMatch / hTest.Count;
@@ -450,6 +452,8 @@ namespace RecommenderSystem.Parsers
         sPrecision += "\t" + dPrecision[i] / iTotal;
         sRecall += "\t" + dRecall[i] / iTotal;
       }
+      Console.WriteLine("Precision" + sPrecision);
+      Console.WriteLine("Recall" + sRecall);
     }
 
 
@@ -477,14 +481,14 @@ namespace RecommenderSystem.Parsers
           double dMatch = 0;
           for (int i = 1; i < 10; i++)
           {
-            if (hTest.Contains(lShows[i]))
+            if (i <= lShows.Count && hTest.Contains(lShows[i - 1]))
               dMatch++;
             dPrecision[i] += dMatch / i;
             dRecall[i] += dMatch / hTest.Count;
           }
           iTotal++;
           if (iTotal % 100 == 0)
-            Console.Write("" + chs[(iTotal % 100) % 4]);
+            Console.Write("" + chs[(iTotal / 100) % 4]);
         }
       }
       string sPrecision = "";
@@ -494,6 +498,8 @@ namespace RecommenderSystem.Parsers
         sPrecision += "\t" + dPrecision[i] / iTotal;
         sRecall += "\t" + dRecall[i] / iTotal;
       }
+      Console.WriteLine("Precision" + sPrecision);
+      Console.WriteLine("Recall" + sRecall);
     }
 
 

@@ -29,7 +29,7 @@ namespace RecommenderSystem.Parsers
             string sLine = "";
             try
             {
-                StreamReader srReader = new StreamReader(sFileName);
+                using StreamReader srReader = new StreamReader(sFileName);
                 Console.WriteLine("Started loading dataset from file " + sFileName);
                 sLine = srReader.ReadLine();
                 string[] vals;

@@ -31,9 +31,7 @@ namespace RecommenderSystem.Parsers
             int cLoaded = 0;
             try
             {
-                StreamReader _sr;
-
-                _sr = new StreamReader(sFileName);
+                using StreamReader _sr = new StreamReader(sFileName);
                 Console.WriteLine("Started loading dataset from file " + sFileName);
 
                 // The next read outputs "D - Date, CID - Customer id, AGE - age, ZIP - zipcode, P - product subclass, SUBCLASS - product category, SKU - SKU, AMT - execised amount, ASSETS - asset group, PRICE - product price" <- To ignore
@@ -79,15 +77,17 @@ namespace RecommenderSystem.Parsers
                 Console.WriteLine();
 
                 double cItems = 0;
+                int cCountedUsers = 0;
                 foreach (BinaryUser _bu in Users)
                 {
                     if (_bu.Items.Count() < MinItemsPerUser)
                         continue;
                     cItems += _bu.Items.Count();
+                    cCountedUsers++;
                 }
                 
                 Console.WriteLine("Loaded " + Users.Count() + " users and " + Items.Count() + "" +
-                    $" items. Avg items per user {cItems /  Users.Count()}");
+                    $" items. Avg items per user {cItems /  cCountedUsers}");
                 return true;
             }
             catch (IOException _i)
@@ -121,7 +121,7 @@ namespace RecommenderSystem.Parsers
                 foreach (string[] _asEntries in ItemViews[_dt])
                 {
                     BinaryUser _bu = GetUser(_asEntries[0]);
-                    if (_bu.Items.Count() > MinItemsPerUser)
+                    if (_bu.Items.Count() >= MinItemsPerUser)
                     {
                         WriteLine(_sw, _dt, _asEntries[0], _asEntries[1]); // date, user, item
                         cReadItems++;
@@ -155,7 +155,7 @@ namespace RecommenderSystem.Parsers
 
                 foreach (string[] _asEntries in ItemViews[_dt])
                 {
-                    if (GetUser(_asEntries[0]).Items.Count() > MinItemsPerUser)
+                    if (GetUser(_asEntries[0]).Items.Count() >= MinItemsPerUser)
                     {
                         WriteLine(_sw, _dt, _asEntries[0], _asEntries[1]); // date, user, item
                         cReadItems++;
@@ -186,7 +186,7 @@ namespace RecommenderSystem.Parsers
                     if (RandomGenerator.nextDouble() > dTrainSize)
                         _sw = _swTest;
 
-                    if (GetUser(_asEntries[0] ?? "").Items.Count() > MinItemsPerUser)
+                    if (GetUser(_asEntries[0] ?? "").Items.Count() >= MinItemsPerUser)
                     {
                         WriteLine(_sw, _dt, _asEntries[0], _asEntries[1]); // date, user, item
                     }
@@ -215,7 +215,7 @@ namespace RecommenderSystem.Parsers
         {
             for (int _cUIndex1 = 0; _cUIndex1 < l.Length; _cUIndex1++)
             {
-                int _cUIndex2 = RandomGenerator.nextInt(l.Length);
+                int _cUIndex2 = _cUIndex1 + RandomGenerator.nextInt(l.Length - _cUIndex1);
                 string _sUID = l[_cUIndex2];
                 l[_cUIndex2] = l[_cUIndex1];
                 l[_cUIndex1] = _sUID;
@@ -417,10 +417,10 @@ namespace RecommenderSystem.Parsers
                     List<string> l2 = permute(l);
                     foreach (KeyValuePair<DateTime, BinaryItem> _bi in _bu.ItemsByTime)
                     {
-                        StreamWriter _sw = _swTest;
-                        if (l2.IndexOf(_bi.Value.ID) < cObservedItems)
+                        StreamWriter _sw = _swTrain;
+                        if (l2.IndexOf(_bi.Value.ID) >= cObservedItems)
                         {
-                            _sw = _swTrain;
+                            _sw = _swTest;
                             cTestItemCount++;
 
                             Console.Write("" + cTestItemCount + "/" + cTestItemsCount);
