@@ -22,7 +22,7 @@ namespace RecommenderSystem.EvaluationMetrics
             List<Item<R>> lHiddenItems = null, lRecommendations = null;
             string strResult = "";
 
-            StreamWriter swOut = new StreamWriter("PrecisionRecall." + cTests + ".txt", true);
+            using StreamWriter swOut = new StreamWriter("PrecisionRecall." + cTests + ".txt", true);
 
             foreach (RecommendationAlgorithm<R> alg in m_lAlgorithms)
             {
@@ -45,7 +45,7 @@ namespace RecommenderSystem.EvaluationMetrics
                     lRecommendations = alg.recommend(uHidden, cRecommendations);     // ask an algorithm what it would recommend to such a user
                     computeScore(lHiddenItems, lRecommendations, out cCouldhaveBeenRecommended, out cRecommended, out cDidnotRecommend);  // compare the recommendations with the hidden items, compute how many recs had success
 
-                    double dblPrecision = 1.0 * cCouldhaveBeenRecommended / (cCouldhaveBeenRecommended + cRecommended);   // precision = how many recommendations were successful
+                    double dblPrecision = lRecommendations.Count == 0 ? 0 : 1.0 * cCouldhaveBeenRecommended / (cCouldhaveBeenRecommended + cRecommended);   // precision = how many recommendations were successful (0 for an empty list)
                     double dblRecall = 1.0 * cCouldhaveBeenRecommended / (cCouldhaveBeenRecommended + cDidnotRecommend);       // recall = how many possible successful recs are there
 
                     marrPrecision[alg] += dblPrecision;
@@ -109,7 +109,7 @@ namespace RecommenderSystem.EvaluationMetrics
             List<Item<R>> lHiddenItems = null, lRecommendations = null, lShort=null;
             string strResult = "";
 
-            StreamWriter swOut = new StreamWriter("PrecisionRecall." + cTests + ".txt", true);
+            using StreamWriter swOut = new StreamWriter("PrecisionRecall." + cTests + ".txt", true);
                         
             int cMaxRec = 0;
 
@@ -149,7 +149,7 @@ namespace RecommenderSystem.EvaluationMetrics
                                 lShort.Add(lRecommendations[j]);
                         computeScore(lHiddenItems, lShort, out cCouldhaveBeenRecommended, out cRecommended, out cDidnotRecommend);  // compare the recommendations with the hidden items, compute how many recs had success
 
-                        double dblPrecision = 1.0 * cCouldhaveBeenRecommended / (cCouldhaveBeenRecommended + cRecommended);   // precision = how many recommendations were successful
+                        double dblPrecision = lShort.Count == 0 ? 0 : 1.0 * cCouldhaveBeenRecommended / (cCouldhaveBeenRecommended + cRecommended);   // precision = how many recommendations were successful (0 for an empty list)
                         double dblRecall = 1.0 * cCouldhaveBeenRecommended / (cCouldhaveBeenRecommended + cDidnotRecommend);       // recall = how many possible successful recs are there
 
                         marrPrecision[cRec][alg] += dblPrecision;

@@ -59,8 +59,8 @@ namespace RecommenderSystem.Infrastructure
         /// <param name="r">rating to assign</param>
         public override void addItemRating(Item<double> i, double r)
         {
-            // Re-rating an item replaces the stored value, but the next line still adds the new
-            // rating to the sum without subtracting the old one.
+            // Re-rating an item replaces the stored value, so the old rating leaves the sum.
+            if (m_dItemRatings.ContainsKey((StandardItem)i)) dSumRatings -= m_dItemRatings[(StandardItem)i];
             m_dItemRatings[(StandardItem)i] = r;
             dSumRatings += r;
         }

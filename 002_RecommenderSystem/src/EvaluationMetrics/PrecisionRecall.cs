@@ -115,7 +115,9 @@ namespace RecommenderSystem.EvaluationMetrics
         {            
             int[] aList = new int[] { 1, 3, 5, 10, 15, 20, 50 };
 
-            evaluate(aList);             
+            foreach (var kvpLength in evaluate(aList))
+                foreach (var kvpMethod in kvpLength.Value)
+                    Console.WriteLine(kvpLength.Key + "\t" + kvpMethod.Key + "\tPrecision " + kvpMethod.Value["Precision"] + "\tRecall " + kvpMethod.Value["Recall"]);
         }
     }
 }

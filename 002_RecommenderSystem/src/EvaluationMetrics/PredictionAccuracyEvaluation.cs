@@ -123,7 +123,7 @@ namespace RecommenderSystem.EvaluationMetrics
                     if (m_dsTrainDataset != null)
                         m_dsTrainDataset.AddUserItemRating(u.ID, it.ID, dActualRating);
                 }
-                dSErrorPerUser = Math.Sqrt(dSErrorPerUser / u.Items.Count()); 
+                dSErrorPerUser = Math.Sqrt(dSErrorPerUser / (u.Items.Count() * m_lAlgorithms.Count)); 
                 dSErrorPerUser = Math.Round(dSErrorPerUser, 1); 
 
                 if (!cUserDist.ContainsKey(dSErrorPerUser)) { cTestRatings[dSErrorPerUser] = 0; cTrainRatings[dSErrorPerUser] = 0; cUserDist[dSErrorPerUser] = 0; }
@@ -142,7 +142,7 @@ namespace RecommenderSystem.EvaluationMetrics
 
             foreach (double d in cUserDist.Keys.OrderBy(x => x))
             {
-                Console.WriteLine(d + ": count " + cUserDist[d] + ", train " + (cTrainRatings[d]/cUserDist[d]) + ", test " + (cTestRatings[d]/cUserDist[d]));
+                Console.WriteLine(d + ": count " + cUserDist[d] + ", train " + (1.0 * cTrainRatings[d] / cUserDist[d]) + ", test " + (1.0 * cTestRatings[d] / cUserDist[d]));
             }
             dConfidence = null;
             if (m_stTest != null)
@@ -204,7 +204,7 @@ namespace RecommenderSystem.EvaluationMetrics
 
             Console.WriteLine();
             Console.WriteLine("Finished " + cTests + " tests, " + GetResults(cTests));
-            if (m_stTest != null) Console.WriteLine("P-Values: " + m_stTest.GetPValueTable()); 
+            if (m_stTest != null) Console.WriteLine("P-Values: " + m_stTest.GetPValueTableString()); 
         }
     }
 }
