@@ -38,6 +38,17 @@ namespace RecommenderSystem.Tests
             foreach (var kvp in d)
                 Assert.Equal(new[] { "CP", "Jaccard" }, kvp.Value.Keys.OrderBy(x => x));
 
+            // Users who own A and lack B: B is bought by 45 of A's 77 buyers, the rare C by 22.
+            List<string> lTrain = new List<string> { Splits.Header };
+            string sDate = "11/1/2000 12:00:00 AM\t";
+            for (int u = 0; u < 172; u++)
+                lTrain.AddRange(u < 22 ? new[] { sDate + "W" + u + "\tA", sDate + "W" + u + "\tC" }
+                    : u < 67 ? new[] { sDate + "X" + u + "\tA", sDate + "X" + u + "\tB" } : new[] { sDate + "Y" + u + "\tB" });
+            lTrain.Add(sDate + "Z\tC");
+            lTrain.AddRange(Enumerable.Range(0, 10).Select(u => sDate + "T" + u + "\tA"));
+            d = Program.TestRecommender(Splits.Write(lTrain, new[] { Splits.Header }.Concat(Enumerable.Range(0, 10).Select(u => sDate + "T" + u + "\tB"))));
+            Assert.Equal(1.0, d[1]["CP"]["Recall"]);
+
             Assert.Null(Program.TestRecommender(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())));
             Assert.Null(Program.TestRecommender(Splits.Write(new[] { Splits.Header }, new[] { Splits.Header, "11/1/2000 12:00:00 AM\tU0\tA0" })));
         }
@@ -74,19 +85,7 @@ namespace RecommenderSystem.Tests
             RecommenderSystem r = new RecommenderSystem();
             r.Train = ds;
 
-            StringWriter sw = new StringWriter();
-            TextWriter twOut = Console.Out;
-            Console.SetOut(sw);
-            try
-            {
-                r.TrainBinaryBaseModel(5);
-            }
-            finally
-            {
-                Console.SetOut(twOut);
-            }
-
-            Assert.Contains("Finished round 0 trainRmse: ", sw.ToString());
+            Assert.Contains("Finished round 0 trainRmse: ", Splits.Output(() => r.TrainBinaryBaseModel(5)));
         }
     }
 }

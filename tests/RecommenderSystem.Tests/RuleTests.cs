@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using RecommenderSystem.Algorithms;
 using RecommenderSystem.EvaluationMetrics;
 using RecommenderSystem.Infrastructure;
+using RecommenderSystem.MovieLens;
 using RecommenderSystem.Parsers;
 using Xunit;
 
@@ -60,7 +62,7 @@ namespace RecommenderSystem.Tests
         }
 
         [Fact]
-        public void ProbAGivenBIsTheShareOfBsBuyersWhoAlsoBoughtA()
+        public void ItemItemStatisticsGiveTheShareOfBsBuyersWhoAlsoBoughtAAndTheirJaccard()
         {
             // 100 users: 15 buy A and B, 15 only B, 10 only A, 60 only C.
             BinaryDataset ds = new BinaryDataset();
@@ -73,6 +75,106 @@ namespace RecommenderSystem.Tests
 
             Assert.Equal(0.5, ds.ItemItemStatistics.ProbAGivenB("A", "B"));
             Assert.Equal(0.6, ds.ItemItemStatistics.ProbAGivenB("B", "A"));
+            Assert.Equal(15.0 / 40, ds.ItemItemStatistics.Jaccard("A", "B"));
+        }
+
+        [Fact]
+        public void GivenSplitKeepsTheObservedItemsInTrainAndCountsTheRestAsTest()
+        {
+            // 10 users of 10 items; half of the 100 lines are to be hidden, 8 of them per test user.
+            List<string> lTrain = new List<string> { Splits.Header };
+            for (int u = 0; u < 10; u++)
+                for (int i = 0; i < 10; i++)
+                    lTrain.Add("11/" + (1 + i) + "/2000 12:00:00 AM\tU" + u + "\tI" + i);
+            TaFeng t = new TaFeng(0);
+            t.Load(Splits.Write(lTrain, new string[0]) + "/Train.txt");
+
+            string sFolder = Path.Combine(Path.GetTempPath(), "RecommenderSystem.Tests", Guid.NewGuid().ToString());
+            t.GivenSplit(sFolder, 0.5, 2);
+
+            Assert.Equal(56, File.ReadAllLines(sFolder + "/Test.txt").Length);
+            Assert.Equal(44, File.ReadAllLines(sFolder + "/Train.txt").Length);
+        }
+
+        [Fact]
+        public void QuaravoSplitKeepsTheBinaryRatingsOfTestUsers()
+        {
+            QuaravoDataset q = new QuaravoDataset();
+            for (int u = 0; u < 10; u++)
+            {
+                for (int i = 0; i < 4; i++)
+                    q.AddUserItemRating("U" + u, "N" + i, 3);
+                q.AddUserItemRating("U" + u, "B", 1);
+            }
+            q.GetItem("B").IsBinary = true;
+
+            Dataset dsTrain, dsTest;
+            q.Split(0.0, out dsTrain, out dsTest);
+
+            Assert.Equal(50, dsTrain.RatingsCount + dsTest.RatingsCount);
+            Assert.Equal(10, dsTrain.GetItem("B").Users.Count());
+        }
+
+        [Fact]
+        public void NielsenPrecisionRecallRanksFromTheFirstShowAndPrintsItsResults()
+        {
+            // Household H1's viewer 1 watched S1 twice and S2 once; on the test date it watches S1,
+            // and only S1 and S2 are on.
+            string sFolder = Splits.Write(new[] {
+                "S1\tNews\t2000-11-01\tH1\t1,10", "S1\tNews\t2000-11-02\tH1\t1,10", "S2\tFilm\t2000-11-01\tH1\t1,10" },
+                new[] { "S1\tNews\t2000-11-28\tH1\t1,10" });
+            File.WriteAllLines(sFolder + "/Programs.txt", new[] { "2000-11-28\tS1", "2000-11-28\tS2" });
+            Nielsen n = new Nielsen(sFolder + "/Train.txt", sFolder + "/Test.txt", sFolder + "/Programs.txt");
+
+            foreach (Action a in new Action[] { n.ComputePrecisionRecall, n.ComputePrecisionRecallII, n.ComputePrecisionRecallIII })
+            {
+                string sOut = Splits.Output(a);
+                Assert.Contains("Precision\t1\t0.5\t", sOut);
+                Assert.Contains("Recall\t1\t1\t", sOut);
+            }
+        }
+
+        class NoRecommendations : RecommendationAlgorithm<double>
+        {
+            public override List<Item<double>> recommend(User<double> u, int cRecommendations) { return new List<Item<double>>(); }
+        }
+
+        [Fact]
+        public void GenericPrecisionRecallCountsAnEmptyListAsZeroPrecision()
+        {
+            StandardDataset ds = new StandardDataset();
+            for (int u = 0; u < 5; u++)
+                for (int i = 0; i < 4; i++)
+                    ds.addUserItemRating("U" + u, "I" + i, 1 + i);
+            PrecisionRecall<double> pr = new PrecisionRecall<double>(ds);
+            pr.addAlgorithm(new NoRecommendations());
+
+            string sCurrent = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Splits.Write(new string[0], new string[0]));
+            try
+            {
+                foreach (Action a in new Action[] { () => pr.evaluate(3, 2), () => pr.evaluate(3, new[] { 1, 2 }) })
+                {
+                    string sOut = Splits.Output(a);
+                    Assert.Contains("P=0.000", sOut);
+                    Assert.DoesNotContain("NaN", sOut);
+                }
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(sCurrent);
+            }
+        }
+
+        [Fact]
+        public void StandardUserMeanCountsARatedAgainItemOnce()
+        {
+            StandardDataset ds = new StandardDataset();
+            ds.addUserItemRating("U", "I", 2);
+            ds.addUserItemRating("U", "I", 4);
+            ds.addUserItemRating("U", "J", 2);
+
+            Assert.Equal(3, ds.getUser("U").getMeanRating());
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
-// The recommenders share static state (RandomGenerator, JaccardSimilarity's neighborhoods).
+// The recommenders share static state (RandomGenerator, the Console that tests capture).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace RecommenderSystem.Tests
@@ -29,6 +29,25 @@ namespace RecommenderSystem.Tests
                 ((u / 5) % 2 == 0 ? lTrain : lTest).Add(sLine + "B" + u % 5);
             }
             return Write(lTrain, lTest);
+        }
+
+        /// <summary>
+        /// Runs a and returns what it printed.
+        /// </summary>
+        public static string Output(Action a)
+        {
+            StringWriter sw = new StringWriter();
+            TextWriter twOut = Console.Out;
+            Console.SetOut(sw);
+            try
+            {
+                a();
+            }
+            finally
+            {
+                Console.SetOut(twOut);
+            }
+            return sw.ToString();
         }
 
         public static string Write(IEnumerable<string> lTrain, IEnumerable<string> lTest)
