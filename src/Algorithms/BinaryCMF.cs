@@ -107,16 +107,10 @@ namespace RecommenderSystem.Algorithms
             {
                 ret += ItemBiases[item];
             }
-            else
-            {
-            }
             
             if (UserBiases.ContainsKey(user))
             {
                 ret += UserBiases[user];
-            }
-            else
-            {
             }
 
             double dotProduct = 0.0;
@@ -129,9 +123,6 @@ namespace RecommenderSystem.Algorithms
                 {
                     dotProduct += itemTraits[i] * userTraits[i];
                 }
-            }
-            else
-            {
             }
 
             ret += dotProduct;

@@ -297,7 +297,6 @@ namespace RecommenderSystem.Algorithms
                 double err2 = 0;
                 int nPredictions = 0;
 
-                double sumOfError = 0.0;
                 sw.Reset(); sw.Start();
 
                 // go through all users and all their ratings (you need the full prediction error for the _current_ model)
@@ -380,7 +379,6 @@ namespace RecommenderSystem.Algorithms
                 double err2 = 0;
                 int nPredictions = 0;
 
-                double sumOfError = 0.0;
 
                 sw.Reset(); sw.Start();
 

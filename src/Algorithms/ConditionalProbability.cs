@@ -66,8 +66,7 @@ namespace RecommenderSystem.Algorithms
 
                             if (!symCP.ContainsKey(kvp.Key)) symCP[kvp.Key] = new Dictionary<string, double>();
                             {
-                                double cp = m_iiStatistics.ProbAGivenB(sItem, kvp.Key);
-                                symCP[kvp.Key][sItem] = cp;
+                                symCP[kvp.Key][sItem] = m_iiStatistics.ProbAGivenB(sItem, kvp.Key);
                             }
                         }
                     }

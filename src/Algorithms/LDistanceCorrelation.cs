@@ -102,7 +102,7 @@ namespace RecommenderSystem.Algorithms
                 {
                     foreach (User uN in i.Users)
                     {
-                        if ((object)uN != (object)u)
+                        if (uN != u)
                         {
                             if (!dSimilarities.ContainsKey(uN))
                             {

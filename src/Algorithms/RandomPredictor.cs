@@ -10,10 +10,9 @@ namespace RecommenderSystem.Algorithms
 	{
 		public override double PredictRating(User u, Item i)
 		{
-			User userActual = u;
-			Item itemChosen = userActual.PickRandomItem();
-			while (itemChosen == i && userActual.Items.Count() > 1) itemChosen = userActual.PickRandomItem();
-			return userActual.GetRating(itemChosen);
+			Item itemChosen = u.PickRandomItem();
+			while (itemChosen == i && u.Items.Count() > 1) itemChosen = u.PickRandomItem();
+			return u.GetRating(itemChosen);
 		}
 
 		public override string Name

@@ -296,7 +296,6 @@ namespace RecommenderSystem.Algorithms
 
         private void TrainFeature(int iFeature, double dPortion, DateTime dtStart) {
             double dPrevBestTestRMSE = double.PositiveInfinity, dBestTestRMSE = 10000;
-            double dPrevBestTrainRMSE = double.PositiveInfinity, dTrainRMSE = 0;
             int cUsers = 0, cCount = 0, cIterations = 0;
 
             double dLearnRate = 0.0;
@@ -355,7 +354,6 @@ namespace RecommenderSystem.Algorithms
 
         private void TrainFeatureII(int iFeature, double dPortion, DateTime dtStart) {
             double dPrevBestTestRMSE = double.PositiveInfinity, dBestTestRMSE = 10000;
-            double dPrevBestTrainRMSE = double.PositiveInfinity, dTrainRMSE = 0;
             int cUsers = 0, cCount = 0, cIterations = 0;
 
             double dLearnRate = 0.0;
@@ -437,7 +435,6 @@ namespace RecommenderSystem.Algorithms
             int cUsers= 0, cCount= 0, cIterations = 0;
           
             double dTrainRMSE = 0.0;
-            double dErrorSum = 0.0;
             while (dPrevTestRMSE >= dTestRMSE && cIterations<200) {
                 cUsers = 0;
                 dTrainRMSE = 0.0;

@@ -89,7 +89,7 @@ namespace RecommenderSystem.EvaluationMetrics
                     }
                 }
 
-                Console.Write("" + cTests + ", " + cCurrent + "/" + Enumerable.Count<BinaryUser>(m_dsTestDataset.Users)); 
+                Console.Write("" + cTests + ", " + cCurrent + "/" + m_dsTestDataset.Users.Count()); 
             }
             Console.Write("");
 
@@ -103,8 +103,8 @@ namespace RecommenderSystem.EvaluationMetrics
                 {
                     dResults[nRecLength][ra.Name] = new Dictionary<string, double>();
 
-                    dResults[nRecLength][ra.Name]["Precision"] = aPrecision[nRecLength][ra] / Enumerable.Count<BinaryUser>(m_dsTestDataset.Users);
-                    dResults[nRecLength][ra.Name]["Recall"] = aRecall[nRecLength][ra] / Enumerable.Count<BinaryUser>(m_dsTestDataset.Users);
+                    dResults[nRecLength][ra.Name]["Precision"] = aPrecision[nRecLength][ra] / m_dsTestDataset.Users.Count();
+                    dResults[nRecLength][ra.Name]["Recall"] = aRecall[nRecLength][ra] / m_dsTestDataset.Users.Count();
                 }
             }
 

@@ -149,8 +149,7 @@ namespace RecommenderSystem.EvaluationMetrics
             {
                 dConfidence = m_stTest.GetPValueTable();
             }
-            Dictionary<string, double> dRMSE = NormalizeResults(m_dResults, i);
-            return dRMSE;
+            return NormalizeResults(m_dResults, i);
         }
 
         public void evaluateII(int cTests)

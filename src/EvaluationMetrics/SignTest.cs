@@ -76,7 +76,7 @@ namespace RecommenderSystem.EvaluationMetrics
 
         public override double GetPValue(ref string sBetter, ref string  sWorse)
         {
-            int nGroupASuccess, nGroupBSuccess, nGroupAFailure;
+            int nGroupBSuccess, nGroupAFailure;
             string sTmp; 
 
             if(m_aCountBetter[sBetter][sWorse] < m_aCountBetter[sWorse][sBetter])
@@ -85,7 +85,7 @@ namespace RecommenderSystem.EvaluationMetrics
                 sBetter = sWorse;
                 sWorse = sTmp; 
             }
-            nGroupASuccess = 0; nGroupBSuccess = (int) m_aCountBetter[sBetter][sWorse]; nGroupAFailure = (int) m_aCountBetter[sWorse][sBetter]; 
+            nGroupBSuccess = (int) m_aCountBetter[sBetter][sWorse]; nGroupAFailure = (int) m_aCountBetter[sWorse][sBetter]; 
 
             return ComputePValue(nGroupBSuccess, nGroupAFailure);
         }

@@ -156,10 +156,7 @@ namespace RecommenderSystem.Infrastructure
 
         public double ProbAGivenB(Item iItem, Item iGiven)
         {
-            string sItem = iItem.ID;
-            string sGiven = iGiven.ID;
-
-            return ProbAGivenB(sItem, sGiven);
+            return ProbAGivenB(iItem.ID, iGiven.ID);
         }
 
         public double ProbAGivenB(string sItem, string sGiven)

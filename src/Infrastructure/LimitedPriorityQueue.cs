@@ -96,12 +96,10 @@ namespace RecommenderSystem.Infrastructure
         public void Normalize()
         {
 
-            double dMaxPriority = double.NegativeInfinity;
             double dMinPriority = double.PositiveInfinity;
             foreach (double d in m_aPriorities.Take(m_cElements))
             {
                 if (d < dMinPriority) dMinPriority = d;
-                if (d > dMaxPriority) dMaxPriority = d;
             }
             // shift the entries so that the smallest priority becomes 0.2
             for (int i = 0; i < m_cElements; i++)

@@ -98,7 +98,7 @@ namespace RecommenderSystem.Infrastructure
         public override double getMeanRating()
         {
             // With no ratings the division is 0/0 and returns NaN.
-            return (dSumRatings / (double)(m_dItemRatings.Count));
+            return (dSumRatings / m_dItemRatings.Count);
         }
 
         /// <summary>

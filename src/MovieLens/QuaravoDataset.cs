@@ -16,7 +16,7 @@ namespace RecommenderSystem.MovieLens
             dTrainSet = new Infrastructure.Dataset();
             dTestSet = new Infrastructure.Dataset();
 
-            int cStillToSelect = (int)((double)RatingsCount * (1.0 - dTrainSetSize));
+            int cStillToSelect = (int)(RatingsCount * (1.0 - dTrainSetSize));
             int cLastCount = 0;
             foreach (Infrastructure.User _u in Permute(Users))
             {

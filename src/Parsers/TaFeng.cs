@@ -5,7 +5,6 @@ using System.Linq;
 using System.Globalization;
 using RecommenderSystem.MovieLens;
 using RecommenderSystem.Infrastructure;
-using System.Net.NetworkInformation;
 
 namespace RecommenderSystem.Parsers
 {
@@ -106,7 +105,7 @@ namespace RecommenderSystem.Parsers
 
             _di.Create();
 
-            int cTrainCountLine = (int)((double)ItemViewCount * dTrainSize);
+            int cTrainCountLine = (int)(ItemViewCount * dTrainSize);
 
             StreamWriter _swTrain = new StreamWriter(sFolder + "/Train.txt");
             StreamWriter _swTest = new StreamWriter(sFolder + "/Test.txt");
@@ -141,7 +140,7 @@ namespace RecommenderSystem.Parsers
 
             _di.Create();
 
-            int cTestCountLine = (int)((double)ItemViewCount * (1.0 - dTrainSize));
+            int cTestCountLine = (int)(ItemViewCount * (1.0 - dTrainSize));
 
             StreamWriter _swTrain = new StreamWriter(sFolder + "/Train.txt");
             StreamWriter _swTest = new StreamWriter(sFolder + "/Test.txt");

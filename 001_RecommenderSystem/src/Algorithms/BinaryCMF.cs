@@ -67,7 +67,7 @@ namespace RecommenderSystem.Algorithms
             foreach (BinaryUser u in ds.Users)
             {
                 r = u.Items.Count();
-                mue = mue + ((double)r / (double)nUsers);
+                mue = mue + ((double)r / nUsers);
             }
             mue = mue / nItems;
 
