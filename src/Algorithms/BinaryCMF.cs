@@ -599,19 +599,19 @@ namespace RecommenderSystem.Algorithms
             Dictionary<string, double> dicScoreRecommendations = new Dictionary<string, double>();
             // mue plus the user bias is the same for every item, so it is added once. It does not
             // change the order.
-            double factors = mue + UserBiases[sUID];
+            double userOffset = mue + UserBiases[sUID];
 
             foreach (string sIID in ItemTraits.Keys)
             {
                 if (!TrainDataset.GetUser(sUID).Items.Contains(TrainDataset.GetItem(sIID)))
                 {
                     // item bias + dotproduct
-                    double itemBias = ItemBiases[sIID];
+                    double itemScore = ItemBiases[sIID];
                     for (int dim_index = 0; dim_index < dim; dim_index++)
                     {
-                        itemBias += UserTraits[sUID][dim_index] * ItemTraits[sIID][dim_index];
+                        itemScore += UserTraits[sUID][dim_index] * ItemTraits[sIID][dim_index];
                     }
-                    dicScoreRecommendations.Add(sIID, factors + itemBias);
+                    dicScoreRecommendations.Add(sIID, userOffset + itemScore);
                 }
             }
 

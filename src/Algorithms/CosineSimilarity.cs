@@ -68,8 +68,8 @@ namespace RecommenderSystem.Algorithms
             double ud1v = 0;
             double ud2v = 0;
 
-            double denomin = computeDenominator(u1);
-            double denomout = computeDenominator(u2);
+            double dDenominator1 = computeDenominator(u1);
+            double dDenominator2 = computeDenominator(u2);
 
             foreach (Item i in u1.Items)
             {
@@ -81,7 +81,7 @@ namespace RecommenderSystem.Algorithms
 
             if (dResult <= 0) return 0;
 
-            return dResult / (denomin * denomout);
+            return dResult / (dDenominator1 * dDenominator2);
         }
 
         // caches for faster Neighborhood-computation. 

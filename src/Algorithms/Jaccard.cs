@@ -33,7 +33,7 @@ namespace RecommenderSystem.Algorithms
         /// </summary>
         private void computeJaccard()
         {
-            Dictionary<string, Dictionary<string, double>> dConditionalProbabilities =
+            Dictionary<string, Dictionary<string, double>> dJaccards =
                 new Dictionary<string, Dictionary<string, double>>();
             
             int cCount = 0;
@@ -43,19 +43,19 @@ namespace RecommenderSystem.Algorithms
 
             foreach (string sItem in m_iiStatistics.Items)
             {
-                if (!dConditionalProbabilities.ContainsKey(sItem))
-                    dConditionalProbabilities[sItem] = new Dictionary<string, double>();
+                if (!dJaccards.ContainsKey(sItem))
+                    dJaccards[sItem] = new Dictionary<string, double>();
 
                 foreach (KeyValuePair<string, int> kvp in m_iiStatistics.CoCounts(sItem))
                 {
                     if (kvp.Value > 10)
                     {
                         double dJaccard = m_iiStatistics.Jaccard(sItem, kvp.Key);
-                        if (!dConditionalProbabilities.ContainsKey(kvp.Key))
-                            dConditionalProbabilities[kvp.Key] = new Dictionary<string, double>();
+                        if (!dJaccards.ContainsKey(kvp.Key))
+                            dJaccards[kvp.Key] = new Dictionary<string, double>();
 
-                        dConditionalProbabilities[kvp.Key][sItem] = dJaccard;
-                        dConditionalProbabilities[sItem][kvp.Key] = dJaccard;
+                        dJaccards[kvp.Key][sItem] = dJaccard;
+                        dJaccards[sItem][kvp.Key] = dJaccard;
                     }
                 }
 
@@ -68,7 +68,7 @@ namespace RecommenderSystem.Algorithms
             cCount = 0;
 
             //Building item-item Jaccard.
-            foreach (KeyValuePair<string, Dictionary<string, double>> kvp in dConditionalProbabilities)
+            foreach (KeyValuePair<string, Dictionary<string, double>> kvp in dJaccards)
             {
                 m_dItemItemJaccard[kvp.Key] = new Dictionary<string, double>();
 

@@ -77,16 +77,16 @@ namespace RecommenderSystem.Algorithms
                     continue;
                 }
 
-                List<BinaryUser> u = new List<BinaryUser>(item.Users);
-                for (int i = 0; i < u.Count; i++)
+                List<BinaryUser> lUsers = new List<BinaryUser>(item.Users);
+                for (int i = 0; i < lUsers.Count; i++)
                 {
-                    int cI = m_dUserIndexes[u[i]];
-                    for (int j = i + 1; j < u.Count; j++)
+                    int cI = m_dUserIndexes[lUsers[i]];
+                    for (int j = i + 1; j < lUsers.Count; j++)
                     {
-                        int cJ = m_dUserIndexes[u[j]];
+                        int cJ = m_dUserIndexes[lUsers[j]];
                         m_aCoCounts[cI][cJ]++;
-                        if (m_aCoCounts[cI][cJ] >= u[i].Items.Count() * 0.2 &&
-                            m_aCoCounts[cI][cJ] >= u[j].Items.Count() * 0.2)
+                        if (m_aCoCounts[cI][cJ] >= lUsers[i].Items.Count() * 0.2 &&
+                            m_aCoCounts[cI][cJ] >= lUsers[j].Items.Count() * 0.2)
                         {
                             if (!m_dUserPairs.ContainsKey(cI)) m_dUserPairs[cI] = new HashSet<int>();
                             m_dUserPairs[cI].Add(cJ);

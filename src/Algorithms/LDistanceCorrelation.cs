@@ -65,7 +65,7 @@ namespace RecommenderSystem.Algorithms
             double ratingU1 = 0;
             double ratingU2 = 0;
 
-            int cCoRowedItems = 0;
+            int cCoRatedItems = 0;
 
             // Filter co rated items.
             foreach (Item item in u1.Items)
@@ -75,12 +75,12 @@ namespace RecommenderSystem.Algorithms
                 if (ratingU2 > 0)
                 {
                     score += Math.Pow(Math.Abs(ratingU1 - u1.GetMeanRating() - (ratingU2 - u2.GetMeanRating())), L);
-                    cCoRowedItems++;
+                    cCoRatedItems++;
                 }
             }
 
             // Returning the similarity value: 1 for equal users, nearer 0 the farther apart they are.
-            if (cCoRowedItems >= 5)
+            if (cCoRatedItems >= 5)
                 return 1.0 / (1.0 + Math.Pow(score, 1.0 / L));
             return 0;
         }

@@ -36,21 +36,21 @@ namespace RecommenderSystem.Algorithms
         {
             if (!m_dNeighborhood.ContainsKey(u))
             {
-                Dictionary<User, double> tempList = new Dictionary<User, double>();
+                Dictionary<User, double> dSimilarities = new Dictionary<User, double>();
                 foreach (Item x in u.Items)
                 {
                     
                     foreach (User uNeighbor in x.Users)
                     {
                         if (uNeighbor != u)
-                            if (!tempList.ContainsKey(uNeighbor))
+                            if (!dSimilarities.ContainsKey(uNeighbor))
                         {
-                            tempList[uNeighbor] = this.ComputeSimilarity(u, uNeighbor);
+                            dSimilarities[uNeighbor] = this.ComputeSimilarity(u, uNeighbor);
                         }
                     }
                 }
                 m_dNeighborhood[u] = new Dictionary<User, double>();
-                foreach(var kp in tempList.OrderByDescending(x=>x.Value))
+                foreach(var kp in dSimilarities.OrderByDescending(x=>x.Value))
                     m_dNeighborhood[u][kp.Key] = kp.Value;
             }
 

@@ -27,19 +27,19 @@ namespace RecommenderSystem.Algorithms
 		{
 			Dictionary<double, double> result = new Dictionary<double, double>();
 
-			double js = 0;
+			double dRating = 0;
 			int cCount = 0;
 			foreach (Item iCur in u.Items)
 			{
 				if (iCur == i)
 				    continue;
 
-				js = u.GetRating(iCur);
+				dRating = u.GetRating(iCur);
 
-				if (!result.ContainsKey(js))
-					result[js] = 0;
+				if (!result.ContainsKey(dRating))
+					result[dRating] = 0;
 
-				result[js] = result[js] + 1;
+				result[dRating] = result[dRating] + 1;
 
 				cCount++;
 			}

@@ -235,7 +235,7 @@ namespace RecommenderSystem.Algorithms
 		/// <returns>mapping of stereotypes and their associates</returns>
 		private Dictionary<User, List<User>> partitionUsers()
 		{
-			User uMin = null;
+			User uMax = null;
 			
 			double maxJ = double.NegativeInfinity;
 			double curJ = 0.0;
@@ -252,7 +252,7 @@ namespace RecommenderSystem.Algorithms
 			foreach (User uCur in m_dsDataset.Users)
 			{
 				maxJ = double.NegativeInfinity;
-				uMin = null;
+				uMax = null;
 				foreach (User uStereo in m_lStereotypes)
 				{
 					
@@ -261,10 +261,10 @@ namespace RecommenderSystem.Algorithms
 					if (curJ > maxJ)
 					{
 						maxJ = curJ;
-						uMin = uStereo;
+						uMax = uStereo;
 					}
 				}
-				result[uMin].Add(uCur);
+				result[uMax].Add(uCur);
 				Console.Write(""+(jc));
 				jc++;
 			}

@@ -52,21 +52,21 @@ namespace RecommenderSystem.Algorithms
         {
             if (!m_dNeighborhood.ContainsKey(u))
             {
-                Dictionary<User, double> tempList = new Dictionary<User, double>();
+                Dictionary<User, double> dSimilarities = new Dictionary<User, double>();
 
                 foreach (Item I in u.Items)
                 {
                     foreach (User U in I.Users)
                     {
-                        if (U != u && !tempList.ContainsKey(U))
+                        if (U != u && !dSimilarities.ContainsKey(U))
                         {
-                            tempList[U] = ComputeSimilarity(u, U);
+                            dSimilarities[U] = ComputeSimilarity(u, U);
                         }
                     }
                 }
 
                 m_dNeighborhood[u] = new Dictionary<User, double>();
-                foreach (var kv in tempList.OrderByDescending(x => x.Value))
+                foreach (var kv in dSimilarities.OrderByDescending(x => x.Value))
                 {
                     m_dNeighborhood[u][kv.Key] = kv.Value;
                 }
